@@ -101,7 +101,7 @@ namespace BLibQrCode
         public string getQrAscii_2(string qrString, ECCLevel qrEcc)
         {
             return new QRCoder.AsciiQRCode(getQrCodeData_2(qrString, qrEcc))
-                .GetGraphic(1, "██", "  ", drawQuietZones: true, newLineString: "\n");
+                .GetGraphic(1, "██", "  ", drawQuietZones: true, endOfLine: "\n");
         }
 
         [ComRegisterFunction]
