@@ -134,7 +134,7 @@ namespace BLibQrCode
 
             regKey.DeleteSubKey("Control", false);
             RegistryKey inprocServerKey = regKey.OpenSubKey("InprocServer32", true);
-            regKey.DeleteSubKey("CodeBase", false);
+            inprocServerKey.DeleteValue("CodeBase", false);
             regKey.Close();
         }
 

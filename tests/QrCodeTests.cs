@@ -101,6 +101,7 @@ namespace BLibQrCode.Tests
 
                 QrCode.UnregisterClass(@"HKEY_CLASSES_ROOT\" + path);
                 Assert.Null(Registry.ClassesRoot.OpenSubKey(path + @"\Control"));
+                Assert.Null(Registry.ClassesRoot.OpenSubKey(path + @"\InprocServer32").GetValue("CodeBase"));
             }
             finally
             {
