@@ -55,9 +55,11 @@ namespace BLibQrCode
         {
             // Every image output uses 20 pixels per module, black on white; true draws the
             // quiet-zone border around the code.
-            new QRCoder.QRCode(getQrCodeData_2(qrString, qrEcc))
-                .GetGraphic(20, "#000000", "#FFFFFF", true)
-                .Save(fileName, ImageFormat.Png);
+            using (Bitmap qrBitmap = new QRCoder.QRCode(getQrCodeData_2(qrString, qrEcc))
+                .GetGraphic(20, "#000000", "#FFFFFF", true))
+            {
+                qrBitmap.Save(fileName, ImageFormat.Png);
+            }
         }
 
         public string getQrbase64_1(string qrString)
@@ -135,6 +137,7 @@ namespace BLibQrCode
             regKey.DeleteSubKey("Control", false);
             RegistryKey inprocServerKey = regKey.OpenSubKey("InprocServer32", true);
             inprocServerKey.DeleteValue("CodeBase", false);
+            inprocServerKey.Close();
             regKey.Close();
         }
 
